@@ -29,7 +29,7 @@ namespace SingaporeUploader
       catch (Exception ex)
       {
         // If this demand fails, it throws SecurityException, and nothing is logged or shown.
-        FileIOPermission filePerm = new FileIOPermission(FileIOPermissionAccess.AllAccess, System.Security.AccessControl.AccessControlActions.Change, Utility.DEBUG_FILE_PATH);
+        FileIOPermission filePerm = new FileIOPermission(FileIOPermissionAccess.AllAccess, Utility.DEBUG_FILE_PATH);
 
         filePerm.Demand();
 

@@ -180,7 +180,7 @@ namespace SingaporeUploader.Dialogs {
                 setThumbnailThread = null;
             }
 
-            if (editingImages == null || editingImages.Length < 0) {
+            if (editingImages == null || editingImages.Length < 1) {
                 Reset();
                 return;
             }
