@@ -153,6 +153,14 @@ namespace SingaporeUploader.Tests
         }
 
         /// <summary>
+        /// Selects a thumbnail as a click does, or with toggle as a click with Ctrl held does.
+        /// </summary>
+        public static void SelectThumbnail(MainForm form, int index, bool toggle)
+        {
+            form.SelectThumbnail(Thumbnails(form)[index], toggle);
+        }
+
+        /// <summary>
         /// Raises the control's MouseClick as a click of the left button does.
         /// </summary>
         public static void Click(Control control)

@@ -114,6 +114,10 @@ namespace SingaporeUploader.Utilities
             string newFilePath = Path.GetTempFileName() + ".jpg";
             EncoderParameter param = new EncoderParameter(enc, (long)val);
             ep.Param[0] = param;
+            // libgdiplus under Mono ignores the transformation parameter, so there the image is
+            // turned before it is saved.
+            if (Type.GetType("Mono.Runtime") != null)
+                img.RotateFlip(DegreeToRotateFlip((int)rotation));
             img.Save(newFilePath, codec, ep);
             // Image.FromFile keeps the source file locked until disposed, so disposal must follow
             // the save before the caller can replace or delete the source.
