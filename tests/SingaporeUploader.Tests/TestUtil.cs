@@ -45,6 +45,14 @@ namespace SingaporeUploader.Tests
         {
             File.Delete(Utility.DEFAULT_SETTINGS_FILE);
             File.Delete(Utility.DEFAULT_RECOVERY_FILE);
+            Restart();
+        }
+
+        /// <summary>
+        /// Settings as the next start reads them from the settings file.
+        /// </summary>
+        public static void Restart()
+        {
             typeof(Settings).GetField("appSettings", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
         }
 

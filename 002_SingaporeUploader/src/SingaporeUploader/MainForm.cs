@@ -291,12 +291,10 @@ namespace SingaporeUploader
     }
 
     /// <summary>
-    /// Shows the image in a new picture box bound to it, turned by its rotation
+    /// Shows the thumbnail of the image in a new picture box bound to it
     /// </summary>
     private void AddThumbnail(ImageInfo image, Image thumbnail)
     {
-      thumbnail.RotateFlip(Utility.DegreeToRotateFlip(image.Rotation));
-
       PictureBox pictureBox = new PictureBox();
       pictureBox.Size = THUMBNAIL_SIZE;
       pictureBox.SizeMode = PictureBoxSizeMode.CenterImage;
