@@ -369,6 +369,8 @@ namespace SingaporeUploader
         flpImages.Controls.Remove(pictureBox);
         pictureBox.Dispose();
       }
+      // Repainted whole, so the hint shows again once the panel is empty.
+      flpImages.Invalidate();
 
       SaveRecovery();
       UpdateStatus();
