@@ -617,7 +617,7 @@ namespace SingaporeUploader
           sources.Add(album.Images[i].ImageFile);
 
         creatingFolder = true;
-        folder = CreateFolder(target, album.Name);
+        folder = CreateFolder(target, folder, album.Name);
         creatingFolder = false;
 
         for (int i = 0; i < album.Images.Count; i++)
@@ -647,23 +647,22 @@ namespace SingaporeUploader
     }
 
     /// <summary>
-    /// Makes the album's folder in the target and returns it; on an FTP server only when each
-    /// album gets its own directory
+    /// Makes the album's folder in the target's root and returns it; on an FTP server only when
+    /// each album gets its own directory
     /// </summary>
-    private string CreateFolder(PublishTarget target, string name)
+    private string CreateFolder(PublishTarget target, string root, string name)
     {
       if (target == PublishTarget.Ftp)
       {
-        string server = Settings.Instance.FtpTargetSettings.FtpServer;
         if (!Settings.Instance.FtpTargetSettings.CreateAlbumDirectory)
-          return server;
+          return root;
 
-        ReportStep(string.Format(Language.fCreatingDirectory, server + name));
-        CreateFtpRequest(server + name, WebRequestMethods.Ftp.MakeDirectory).GetResponse().Close();
-        return server + name + "/";
+        ReportStep(string.Format(Language.fCreatingDirectory, root + name));
+        CreateFtpRequest(root + name, WebRequestMethods.Ftp.MakeDirectory).GetResponse().Close();
+        return root + name + "/";
       }
 
-      string directory = Path.Combine(Settings.Instance.FileTargetSettings.TargetDirectory, name);
+      string directory = Path.Combine(root, name);
       ReportStep(string.Format(Language.fCreatingDirectory, directory));
       Directory.CreateDirectory(directory);
       return directory;
