@@ -16,10 +16,11 @@ namespace SimpleWizardLib
         /// </summary>
         private Form form;
         /// <summary>
-        /// If either dimension shrinks, the whole animation counts as contracting. Both width and
-        /// height then step down only and stop once they are at or below the target.
+        /// Each dimension grows or shrinks on its own: it steps only in its own direction and stops
+        /// once it is at or past the target.
         /// </summary>
-        private bool FormExpands = true;
+        private bool HeightExpands = true;
+        private bool WidthExpands = true;
         private System.Timers.Timer resizer;
         private Size targetSize;
         /// <summary>
@@ -41,30 +42,26 @@ namespace SimpleWizardLib
         public void Animate()
         {
             // See if the form expands or contracts
-            if (targetSize.Height < form.ClientSize.Height ||
-                targetSize.Width < form.ClientSize.Width)
-            {
-                FormExpands = false;
-            }
-            else
-            {
-                FormExpands = true;
-            }
+            HeightExpands = targetSize.Height >= form.ClientSize.Height;
+            WidthExpands = targetSize.Width >= form.ClientSize.Width;
+
+            // The window is the target client size plus the title bar and borders
+            Size windowSize = targetSize + (form.Size - form.ClientSize);
 
             // Clip the target vertical location
-            if (form.Top + targetSize.Height + 10 >
-                Screen.FromControl(form).WorkingArea.Height)
+            if (form.Top + windowSize.Height + 10 >
+                Screen.FromControl(form).WorkingArea.Bottom)
             {
-                form.Top = Screen.FromControl(form).WorkingArea.Height -
-                    targetSize.Height;
+                form.Top = Screen.FromControl(form).WorkingArea.Bottom -
+                    windowSize.Height;
             }
 
             // Clip the target horizontal location
-            if (form.Left + targetSize.Width + 10 >
-                Screen.FromControl(form).WorkingArea.Width)
+            if (form.Left + windowSize.Width + 10 >
+                Screen.FromControl(form).WorkingArea.Right)
             {
-                form.Left = Screen.FromControl(form).WorkingArea.Width -
-                    targetSize.Width;
+                form.Left = Screen.FromControl(form).WorkingArea.Right -
+                    windowSize.Width;
             }
 
             // Set up timer and start it
@@ -92,7 +89,7 @@ namespace SimpleWizardLib
             }
 
             // Resize the height
-            if (FormExpands)
+            if (HeightExpands)
             {
                 if (form.ClientSize.Height >= targetSize.Height)
                 {
@@ -120,7 +117,7 @@ namespace SimpleWizardLib
             }
 
             // Resize the width
-            if (FormExpands)
+            if (WidthExpands)
             {
                 if (form.ClientSize.Width >= targetSize.Width)
                 {

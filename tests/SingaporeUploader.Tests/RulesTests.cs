@@ -5,6 +5,8 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Text;
+using System.Windows.Forms;
+using SingaporeUploader.i18n;
 using SingaporeUploader.Singapore;
 using SingaporeUploader.Utilities;
 using Xunit;
@@ -40,6 +42,10 @@ namespace SingaporeUploader.Tests
             string row = image.ToCSV();
             Assert.Equal(ImageInfo.CSV_HEADER.Split(',').Length, row.Split(',').Length);
             Assert.EndsWith("\"2.8\",\"\",\"\",\"none\"" + Environment.NewLine, row);
+
+            // A quote inside a value is doubled, so the value stays in its own column.
+            image.ImageDescription = "The \"best\" one";
+            Assert.Contains(",\"The \"\"best\"\" one\",", image.ToCSV());
         }
 
         private Album AlbumOf(int images)
@@ -78,6 +84,10 @@ namespace SingaporeUploader.Tests
             Assert.Equal(3, album.Images.Count);
             using (Image collage = Image.FromFile(album.Images[2].ImageFile))
                 Assert.Equal(new Size(800, 600), collage.Size);
+
+            // Saving again replaces the collage row instead of adding another one.
+            Assert.Equal(rows, File.ReadAllText(album.SaveCSV()).Split('\n'));
+            Assert.Equal(3, album.Images.Count);
         }
 
         [Fact]
@@ -103,6 +113,26 @@ namespace SingaporeUploader.Tests
                 Assert.Equal(colors.Select(c => c.ToArgb()), centres.Select(p => mosaic.GetPixel(p.X, p.Y).ToArgb()));
             }
             Assert.Throws<DivideByZeroException>(() => Helpers.GetThumbnail(new Image[0], new Size(300, 200)));
+        }
+
+        [Fact]
+        public void TheEmptyDropAreaWrapsItsHintInsideItselfAndLeavesThePaintGraphicsUsable()
+        {
+            CustomFlowLayoutPanel panel = new CustomFlowLayoutPanel() { Size = new Size(120, 200), NoItemsText = Language.DropImagesToAdd };
+            using (Bitmap bitmap = new Bitmap(400, 200))
+            {
+                using (Graphics g = Graphics.FromImage(bitmap))
+                {
+                    g.Clear(Color.Black);
+                    typeof(Control).GetMethod("OnPaint", BindingFlags.NonPublic | BindingFlags.Instance)
+                        .Invoke(panel, new object[] { new PaintEventArgs(g, new Rectangle(Point.Empty, panel.Size)) });
+                    g.FillRectangle(Brushes.Black, 0, 0, 1, 1);
+                }
+                Assert.Contains(Enumerable.Range(0, 120 * 200), i => bitmap.GetPixel(i % 120, i / 120).R > 127);
+                for (int x = panel.Width; x < bitmap.Width; x++)
+                    for (int y = 0; y < bitmap.Height; y++)
+                        Assert.Equal(Color.Black.ToArgb(), bitmap.GetPixel(x, y).ToArgb());
+            }
         }
 
         [Fact]

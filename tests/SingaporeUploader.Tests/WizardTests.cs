@@ -37,6 +37,23 @@ namespace SingaporeUploader.Tests
             TestUtil.Close(form);
         }
 
+        [Fact]
+        public void ResizeAnimatorReachesEachDimensionAndKeepsTheWindowOnScreen()
+        {
+            Form form = new Form();
+            form.StartPosition = FormStartPosition.Manual;
+            form.ClientSize = new Size(300, 300);
+            form.Show();
+            Rectangle screen = Screen.FromControl(form).WorkingArea;
+            form.Location = new Point(screen.Left + 10, screen.Bottom - 350);
+
+            // Taller but narrower: the height grows while the width shrinks.
+            new FormResizeAnimator(form, new Size(200, 400)).Animate();
+            TestUtil.Pump(() => form.ClientSize == new Size(200, 400));
+            Assert.True(form.Bottom <= screen.Bottom);
+            form.Dispose();
+        }
+
         private class Pages
         {
             public readonly Wizard Wizard;

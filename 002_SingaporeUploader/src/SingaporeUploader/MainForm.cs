@@ -614,7 +614,10 @@ namespace SingaporeUploader
 
         // A collage row added by SaveCSV is sent from its own temp file.
         for (int i = sources.Count; i < album.Images.Count; i++)
+        {
           sources.Add(album.Images[i].ImageFile);
+          temporary.Add(album.Images[i].ImageFile);
+        }
 
         creatingFolder = true;
         folder = CreateFolder(target, folder, album.Name);

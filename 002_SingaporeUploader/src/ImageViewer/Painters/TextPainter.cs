@@ -177,11 +177,13 @@ namespace ImageViewer.Painters
                 background_path.AddArc(bottomRight, 360, angle);
                        
                 surface.FillPath(brush, background_path);                
+                background_path.Dispose();
+                brush.Dispose();
 
             }
             // Draws the field text and format flags, not the str parameter, so both must stay in
-            // step with the values Paint measured.
-            TextRenderer.DrawText(surface, text, font, location, forecolor, formatFlags);
+            // step with the values Paint measured; the measured bounds wrap and cut the text.
+            TextRenderer.DrawText(surface, text, font, new Rectangle(location, size), forecolor, formatFlags);
         }
     }
 }

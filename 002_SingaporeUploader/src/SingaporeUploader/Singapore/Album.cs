@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Drawing;
+using System.Drawing.Imaging;
 using System.Text;
 
 namespace SingaporeUploader.Singapore {
@@ -20,6 +21,8 @@ namespace SingaporeUploader.Singapore {
         private string artistEmail;
         private string copyright;
         private DateTime dateTaken;
+        // The collage row the last SaveCSV added to images, replaced by the next one
+        private ImageInfo collage;
 
 
         /// <summary>
@@ -142,17 +145,22 @@ namespace SingaporeUploader.Singapore {
             thumb.DateTaken = DateTaken.ToLongDateString() + " " + dateTaken.ToLongTimeString();
 
             // With exactly one thumbnail that file is used directly; with zero or several a
-            // collage of up to 800x600 is built and added as an image row.
+            // collage of up to 800x600 is built and added as an image row. A row added by an
+            // earlier call is taken out first, with its file.
+            if (collage != null) {
+                images.Remove(collage);
+                File.Delete(collage.ImageFile);
+                collage = null;
+            }
             if (thumbnails.Count == 1) {
                 thumb.FileName = Path.GetFileName(Thumbnails[0]);
             } else {
                 Image img = Helpers.GetThumbnail(thumbnails.ToArray(), new Size(800, 600));
                 using (img) {
                     string tmpName = Path.GetTempFileName();
-                    img.Save(tmpName);
-                    // Adds to the album's image list, so each call that builds a collage adds
-                    // another thumbnail row.
-                    images.Add(ImageInfo.ThumbnailMetaData(tmpName, "Thumbnail.jpg", thumb));
+                    img.Save(tmpName, ImageFormat.Jpeg);
+                    collage = ImageInfo.ThumbnailMetaData(tmpName, "Thumbnail.jpg", thumb);
+                    images.Add(collage);
                     thumb.FileName = "Thumbnail.jpg";
                 }
             }

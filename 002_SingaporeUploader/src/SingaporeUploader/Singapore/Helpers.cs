@@ -404,9 +404,11 @@ namespace SingaporeUploader.Singapore
       Image img;
       Size size;
       Bitmap thumb = null;
-      FileStream fileStream = File.OpenRead(file);
+      // The file is read into memory, so it is closed at once, even when it is no image.
+      MemoryStream fileStream = new MemoryStream(File.ReadAllBytes(file));
       // With validation off, only what is needed to read the EXIF property is loaded. The image
-      // depends on fileStream, which is closed only at the end.
+      // depends on fileStream, which is closed only once the image is replaced; otherwise it stays
+      // with realImage for the caller.
       realImage = (Bitmap)System.Drawing.Image.FromStream(fileStream, false, false);
       
       #region exif thumbnail
@@ -428,6 +430,7 @@ namespace SingaporeUploader.Singapore
         // the cleanup below leaves it for the caller.
         thumb = Image.FromFile(file) as Bitmap;
         realImage.Dispose();
+        fileStream.Close();
         realImage = thumb;
       }
       #endregion
@@ -479,7 +482,6 @@ namespace SingaporeUploader.Singapore
         }
       }
 
-      fileStream.Close();
       return img;
     }
   }

@@ -242,30 +242,34 @@ namespace SingaporeUploader.Singapore {
         }
 
         /// <summary>
-        /// Values are wrapped in quotes without escaping, so a quote in a field breaks the row.
+        /// Values are wrapped in quotes, and a quote inside a value is doubled as CSV escapes it.
         /// With gallery true only the first 13 columns are written, each followed by a trailing
         /// comma.
         /// </summary>
         public void ToCSV(StringBuilder builder, bool gallery) {
-            builder.Append("\"" + fileName + "\",");
-            builder.Append("\"" + thumbnail + "\",");
-            builder.Append("\"" + owner + "\",");
-            builder.Append("\"" + groups + "\",");
-            builder.Append("\"" + permissions + "\",");
-            builder.Append("\"" + categories + "\",");
-            builder.Append("\"" + imageName + "\",");
-            builder.Append("\"" + artistName + "\",");
-            builder.Append("\"" + artistEmail + "\",");
-            builder.Append("\"" + copyright + "\",");
-            builder.Append("\"" + imageDescription + "\",");
-            builder.Append("\"" + imageLocation + "\",");
-            builder.Append("\"" + dateTaken + "\",");
+            builder.Append("\"" + Escape(fileName) + "\",");
+            builder.Append("\"" + Escape(thumbnail) + "\",");
+            builder.Append("\"" + Escape(owner) + "\",");
+            builder.Append("\"" + Escape(groups) + "\",");
+            builder.Append("\"" + Escape(permissions) + "\",");
+            builder.Append("\"" + Escape(categories) + "\",");
+            builder.Append("\"" + Escape(imageName) + "\",");
+            builder.Append("\"" + Escape(artistName) + "\",");
+            builder.Append("\"" + Escape(artistEmail) + "\",");
+            builder.Append("\"" + Escape(copyright) + "\",");
+            builder.Append("\"" + Escape(imageDescription) + "\",");
+            builder.Append("\"" + Escape(imageLocation) + "\",");
+            builder.Append("\"" + Escape(dateTaken) + "\",");
             if (gallery) return;
-            builder.Append("\"" + cameraInfo + "\",");
-            builder.Append("\"" + lensInfo + "\",");
-            builder.Append("\"" + filmInfo + "\",");
-            builder.Append("\"" + darkroomManipulation + "\",");
-            builder.Append("\"" + digitalManipulation + "\"");
+            builder.Append("\"" + Escape(cameraInfo) + "\",");
+            builder.Append("\"" + Escape(lensInfo) + "\",");
+            builder.Append("\"" + Escape(filmInfo) + "\",");
+            builder.Append("\"" + Escape(darkroomManipulation) + "\",");
+            builder.Append("\"" + Escape(digitalManipulation) + "\"");
+        }
+
+        private static string Escape(string value) {
+            return value == null ? null : value.Replace("\"", "\"\"");
         }
 
         /// <summary>

@@ -58,17 +58,17 @@ namespace SingaporeUploader.Utilities
       //  If we have no controls, draw the placeholder text.
       if (Controls.Count == 0)
       {
-        using (var g = e.Graphics)
-        {
-          // center the text
-          Point p = Helpers.CenterImage(txtPainter.Measure(g), Size);
-          // The position is recomputed on every paint, so the text stays centred after a resize,
-          // or after a change to the text or font.
-          txtPainter.Location = p;
+        // The paint event's Graphics belongs to the caller, so it is not disposed here.
+        var g = e.Graphics;
 
-          // draw the text
-          txtPainter.Paint(g);
-        }
+        // center the text
+        Point p = Helpers.CenterImage(txtPainter.Measure(g), Size);
+        // The position is recomputed on every paint, so the text stays centred after a resize,
+        // or after a change to the text or font.
+        txtPainter.Location = p;
+
+        // draw the text
+        txtPainter.Paint(g);
       }
     }
   }

@@ -111,17 +111,20 @@ namespace SingaporeUploader.Utilities
             ImageCodecInfo codec = GetCodecInfo(Path.GetExtension(fileName));
           
             Image img = Image.FromFile(fileName);
-            string newFilePath = Path.GetTempFileName() + ".jpg";
+            string newFilePath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString() + ".jpg");
             EncoderParameter param = new EncoderParameter(enc, (long)val);
             ep.Param[0] = param;
             // libgdiplus under Mono ignores the transformation parameter, so there the image is
             // turned before it is saved.
             if (Type.GetType("Mono.Runtime") != null)
                 img.RotateFlip(DegreeToRotateFlip((int)rotation));
-            img.Save(newFilePath, codec, ep);
-            // Image.FromFile keeps the source file locked until disposed, so disposal must follow
-            // the save before the caller can replace or delete the source.
-            img.Dispose();
+            try {
+                img.Save(newFilePath, codec, ep);
+            } finally {
+                // Image.FromFile keeps the source file locked until disposed, so disposal must
+                // follow the save, failed or not, before the caller can replace or delete the source.
+                img.Dispose();
+            }
             img = null;
             
             return newFilePath;
