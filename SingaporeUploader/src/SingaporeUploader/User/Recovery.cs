@@ -16,9 +16,9 @@ namespace SingaporeUploader.User
     /// <summary>
     /// Writes the album to the fixed recovery file that GetRecoveryData reads back.
     /// </summary>
-    public static void SaveRecoveryData(Album piInfos)
+    public static void SaveRecoveryData(Album album)
     {
-      Utility.Serialize<Album>(piInfos, Utility.DEFAULT_RECOVERY_FILE);
+      Utility.Serialize<Album>(album, Utility.DEFAULT_RECOVERY_FILE);
     }
 
     /// <summary>
