@@ -134,14 +134,13 @@ namespace ImageViewer.Painters
 
             PaintString(text, font, foreColor, backgroundColor, loc, strSize, g, surface.Size);
 
-            Rectangle r = new Rectangle(loc.X, loc.Y, strSize.Width, strSize.Height);
-            rect = r;
+            rect = new Rectangle(loc.X, loc.Y, strSize.Width, strSize.Height);
         }
 
-        private void PaintString(string str, Font font, Color forecolor, Color background, Point location, Size size, Graphics surface, Size surfaceSize)
+        private void PaintString(string str, Font font, Color forecolor, Color background, Point location, Size size, Graphics g, Size surfaceSize)
         {
-            surface.SmoothingMode = SmoothingMode.HighQuality;
-            surface.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
+            g.SmoothingMode = SmoothingMode.HighQuality;
+            g.TextRenderingHint = TextRenderingHint.ClearTypeGridFit;
             // A fully transparent background skips building the path entirely.
             if (background.A != 0) {
                 Brush brush = new SolidBrush(background);
@@ -176,14 +175,14 @@ namespace ImageViewer.Painters
                 background_path.AddArc(bottomLeft, 90, angle);
                 background_path.AddArc(bottomRight, 360, angle);
                        
-                surface.FillPath(brush, background_path);                
+                g.FillPath(brush, background_path);                
                 background_path.Dispose();
                 brush.Dispose();
 
             }
             // Draws the field text and format flags, not the str parameter, so both must stay in
             // step with the values Paint measured; the measured bounds wrap and cut the text.
-            TextRenderer.DrawText(surface, text, font, new Rectangle(location, size), forecolor, formatFlags);
+            TextRenderer.DrawText(g, text, font, new Rectangle(location, size), forecolor, formatFlags);
         }
     }
 }
