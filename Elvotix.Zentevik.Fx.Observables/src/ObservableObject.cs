@@ -81,7 +81,7 @@ namespace Elvotix.Zentevik.Fx.Observables
             base(propertyName)
         {
             // Starts false unless given, so the change goes ahead when no handler sets it.
-            this.cancel = cancel; ;
+            this.cancel = cancel;
         }
 
         //returns the value of cancel.

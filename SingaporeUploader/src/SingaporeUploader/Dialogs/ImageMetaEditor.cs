@@ -188,7 +188,6 @@ namespace SingaporeUploader.Dialogs {
             if (editingImages.Length == 1) {
                 Cursor = Cursors.WaitCursor;
                 UpdateImageMetaLabel(editingImages[0]);
-                Cursor = Cursors.WaitCursor;
                 setThumbnailThread = new Thread(SetOneThumbnail);
                 setThumbnailThread.Start();
             } else {
@@ -204,7 +203,7 @@ namespace SingaporeUploader.Dialogs {
             // Runs on a worker thread; the result is handed to the control only through Invoke,
             // since the PictureBox must be touched on the UI thread.
             ImageInfo data = editingImages[0];
-            Bitmap thumbnail = Helpers.GetThumbnail(data.ImageFile, image_preview) as Bitmap;
+            Image thumbnail = Helpers.GetThumbnail(data.ImageFile, image_preview);
             thumbnail.RotateFlip(Utility.DegreeToRotateFlip(data.Rotation));
             Invoke((MethodInvoker)delegate
             {

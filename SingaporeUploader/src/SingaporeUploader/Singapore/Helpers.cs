@@ -377,7 +377,7 @@ namespace SingaporeUploader.Singapore
     /// <returns></returns>
     public static Image ExtractThumbnail(string file, Size clientSize, bool drawBorder, bool crop)
     {
-      Bitmap realImage = null;
+      Bitmap realImage;
       // The returned image is independent of realImage, so realImage is disposed here.
       Image img = ExtractThumbnail(file, clientSize, drawBorder, crop, out realImage);
 
@@ -465,8 +465,6 @@ namespace SingaporeUploader.Singapore
         }
 
         img.Dispose();
-
-        img = null;
 
         img = returnImage;
       }
