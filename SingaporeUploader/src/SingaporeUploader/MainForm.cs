@@ -245,7 +245,7 @@ namespace SingaporeUploader
       using (OpenFileDialog ofd = new OpenFileDialog())
       {
         ofd.Multiselect = true;
-        ofd.Filter = Language.SupportedImageFiles + "|*.jpg;*.jpeg;*.png;*.gif;*.tiff;*.bmp;*.exif;*.wmf;*.emf|" + Language.AllFiles + "|*.*";
+        ofd.Filter = Language.SupportedImageFiles + "|*" + string.Join(";*", Utility.IMAGE_EXTENSIONS) + "|" + Language.AllFiles + "|*.*";
         if (ofd.ShowDialog(this) == DialogResult.OK)
           AddImages(ofd.FileNames);
       }

@@ -64,9 +64,10 @@ namespace SingaporeUploader.Utilities
             return true;
         }
 
+        public static readonly string[] IMAGE_EXTENSIONS = new string[] { ".jpg", ".jpeg", ".png", ".gif", ".tiff", ".bmp", ".exif", ".wmf", ".emf" };
+
         public static bool IsValidImage(string path) {
-            string[] imageExtensions = new string[] { ".jpg", ".jpeg", ".png", ".gif", ".tiff", ".bmp", ".exif", ".wmf", ".emf" };
-            foreach (string ext in imageExtensions) {
+            foreach (string ext in IMAGE_EXTENSIONS) {
                 if (path.EndsWith(ext, StringComparison.OrdinalIgnoreCase))
                     return true;
             }
